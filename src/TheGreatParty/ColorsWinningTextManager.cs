@@ -1,0 +1,108 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+using Photon.Pun;
+using Photon.Realtime;
+using ExitGames.Client.Photon;
+using TMPro;
+using UnityEngine.SceneManagement;
+
+namespace TheGreatParty
+{
+    public class ColorsWinningTextManager : MonoBehaviourPun
+    {
+        public static ColorsWinningTextManager Instance;
+        public float startingTime = 10f;
+        [HideInInspector]
+        public GameObject LocalPlayer;
+        public string winnerName = "Nobody Win...";
+        bool isGuessed = false;
+        bool isFinished = false;
+        bool isWinActive = false;
+        private float currentTime;
+
+        public Text finalTimer;
+        public GameObject winSystem;
+
+        void Awake() 
+        {
+            Instance = this;
+        }
+
+        private void Start()
+        {       
+            currentTime = startingTime;
+        }
+
+        void Update() 
+        {
+            EndCountdown();
+        }
+
+        public bool GetIsWinActive()
+        {
+            if(winSystem.activeSelf == true)
+            {
+                isWinActive = true; 
+            }
+            else
+            {
+                isWinActive = false;
+            }
+
+            return isWinActive;
+
+        }
+
+        public float GetCurrentTime()
+        {
+            return currentTime;
+        }
+
+        IEnumerator Coroutine()
+        {
+            //attendre 5 secondes
+            yield return new WaitForSeconds(5);
+            PhotonNetwork.LoadLevel("Room");
+
+        }
+
+        [PunRPC]
+        void PrintWin()
+        {
+            finalTimer.text = winnerName;
+            finalTimer.gameObject.SetActive(true);
+            isFinished = true;
+        }
+
+
+        public void ChangeWinnerName(string str)
+        {
+            if (isFinished == false)
+            {
+                winnerName = str + " Win !!";
+                GetComponent<PhotonView>().RPC("PrintWin", RpcTarget.AllBuffered);
+                StartCoroutine(Coroutine());
+            }
+        }
+
+        [PunRPC]
+        void PrintLose()
+        {
+            finalTimer.text = ("Nobody Win...");
+            finalTimer.gameObject.SetActive(true);
+            isFinished = true;
+            StartCoroutine(Coroutine());
+        }
+
+        void EndCountdown()
+        {
+            currentTime -= 1 * Time.deltaTime;
+            if (currentTime <= 0 && isFinished == false)
+            {
+                GetComponent<PhotonView>().RPC("PrintLose", RpcTarget.AllBuffered);
+            }
+        }
+    }
+}
