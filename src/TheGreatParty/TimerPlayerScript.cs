@@ -1,6 +1,5 @@
 using UnityEngine;
 using Photon.Pun;
-using Photon.Pun.Demo.Cockpit;
 using UnityEngine.UI;
 using Photon.Realtime;
 
