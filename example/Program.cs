@@ -67,7 +67,7 @@ public class Party
                 // The chat server's part: the message reaches the channel of this player's chat client.
                 var post = rest.Split(' ', 2);
                 var channels = Find<ChatGui>().chatClient.PublicChannels;
-                if (!channels.ContainsKey(post[0])) channels[post[0]] = new ChatChannel(post[0]);
+                if (!channels.ContainsKey(post[0])) channels[post[0]] = new ChatChannel();
                 channels[post[0]].Add(engine.name, post[1]);
                 break;
             case "select":

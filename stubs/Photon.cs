@@ -112,7 +112,7 @@ namespace Photon.Pun
         public static Room CurrentRoom => Me.CurrentRoom;
         public static bool IsConnected => Me.IsConnected;
         public static bool IsMasterClient => CurrentRoom != null && CurrentRoom.master == LocalPlayer;
-        public static Player[] PlayerList => CurrentRoom.players.ToArray();
+        public static Player[] PlayerList => CurrentRoom?.players.ToArray() ?? new Player[0];
         public static string NickName { get => LocalPlayer.NickName; set => LocalPlayer.NickName = value; }
         public static string GameVersion { get => Me.GameVersion; set => Me.GameVersion = value; }
         public static bool AutomaticallySyncScene { get => Me.AutomaticallySyncScene; set => Me.AutomaticallySyncScene = value; }
@@ -263,20 +263,17 @@ namespace Photon.Chat
 {
     public class ChatChannel
     {
-        public readonly string Name;
-        public readonly List<string> Senders = new List<string>();
-        public readonly List<object> Messages = new List<object>();
-
-        public ChatChannel(string name) { Name = name; }
+        readonly List<string> senders = new List<string>();
+        readonly List<object> messages = new List<object>();
 
         public void Add(string sender, object message)
         {
-            Senders.Add(sender);
-            Messages.Add(message);
+            senders.Add(sender);
+            messages.Add(message);
         }
 
         // One "sender: message" line each.
-        public string ToStringMessages() => string.Join("\n", Senders.Select((s, i) => s + ": " + Messages[i]));
+        public string ToStringMessages() => string.Join("\n", senders.Select((s, i) => s + ": " + messages[i]));
     }
 
     public class ChatClient

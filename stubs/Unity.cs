@@ -42,7 +42,7 @@ namespace UnityEngine
             }
         }
 
-        public bool Loading => pendingScene != null;
+        internal bool Loading => pendingScene != null;
         public void Hold(string key) { held.Add(key); down.Add(key); }
         public void Release(string key) => held.Remove(key);
 

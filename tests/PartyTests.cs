@@ -56,15 +56,16 @@ public class PartyTests
     [Fact]
     public void TypedName_IsSaved_AndFillsTheFieldAtTheNextStart_AnEmptyOneChangesNothing()
     {
-        Do("P1 name Alice");
+        string typed = "Alice" + Guid.NewGuid().ToString("N").Substring(0, 6);
+        Do("P1 name " + typed);
         Assert.Contains("Player Name is null or empty", Do("P1 name"));
         Engine.Current = party.players["P1"];
-        Assert.Equal("Alice", PhotonNetwork.NickName);
+        Assert.Equal(typed, PhotonNetwork.NickName);
 
         var restarted = new Party("P1");
         Engine.Current = restarted.players["P1"];
-        Assert.Equal("Alice", GameObject.FindObjectOfType<InputField>().text);
-        Assert.Equal("Alice", PhotonNetwork.NickName);
+        Assert.Equal(typed, GameObject.FindObjectOfType<InputField>().text);
+        Assert.Equal(typed, PhotonNetwork.NickName);
     }
 
     [Fact]
