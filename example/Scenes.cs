@@ -37,7 +37,9 @@ public static class Scenes
     {
         var launcher = Obj("Launcher").AddComponent<Launcher>();
         var panel = Obj("ControlPanel");
-        Obj("Name", panel).AddComponent<InputField>().gameObject.AddComponent<PlayerNameInputField>();
+        var nameField = Obj("Name", panel);
+        nameField.AddComponent<InputField>();
+        nameField.AddComponent<PlayerNameInputField>();
         Button("Connect", () => { launcher.PlayClickSound(); launcher.Connect(); }, panel);
         Set(launcher, "controlPanel", panel);
         Set(launcher, "progressLabel", Label("ProgressLabel", null, "Connecting...").gameObject);
