@@ -79,7 +79,7 @@ namespace UnityEngine
             down.Clear();
         }
 
-        List<MonoBehaviour> Live() => objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components).OfType<MonoBehaviour>().Where(b => b.awoken).ToList();
+        MonoBehaviour[] Live() => Object.FindObjectsOfType<MonoBehaviour>().Where(b => b.awoken).ToArray();
 
         internal static void Call(Component c, string method)
         {
