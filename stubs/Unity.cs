@@ -269,7 +269,8 @@ namespace UnityEngine
     public static class Input
     {
         static HashSet<string> Held => Engine.Current.held;
-        public static bool GetKey(KeyCode key) => Held.Contains(key.ToString().ToLower());
+        public static bool GetKey(KeyCode key) => GetKey(key.ToString().ToLower());
+        public static bool GetKey(string name) => Held.Contains(name);
         public static bool GetKeyDown(KeyCode key) => GetKeyDown(key.ToString().ToLower());
         public static bool GetKeyDown(string name) => Engine.Current.down.Contains(name);
         public static bool GetButtonDown(string button) => GetKeyDown("space");

@@ -163,7 +163,7 @@ public class PartyTests
     }
 
     [Fact]
-    public void Race_ArrowsInOrderMoveTheRacer_AWrongOneDoesNot_TheEndWins()
+    public void Race_ArrowsInOrderMoveTheRacer_AWrongOneDoesNot_TheEndWins_TheNextRaceStartsOpen()
     {
         Play("Race");
         var racer = Player("P1", "Alice").transform;
@@ -181,6 +181,10 @@ public class PartyTests
         Assert.Equal("Alice WIN THE GAME !! GG", Text("P2", "WinText"));
         Do("wait 5");
         BothIn("Room");
+
+        Do("P1 click Race", "wait 0.2");
+        BothIn("Race");
+        Assert.False(Shown("P1", "WinCanvas") || Shown("P2", "WinCanvas"));
     }
 
     [Theory]

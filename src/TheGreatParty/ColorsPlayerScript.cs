@@ -32,10 +32,9 @@ namespace TheGreatParty
 
         void Awake()
         {
-            ColorsWinningTextManager.Instance.LocalPlayer = this.gameObject;
-
             if (photonView.IsMine)
             {
+                ColorsWinningTextManager.Instance.LocalPlayer = this.gameObject;
                 playerCamera.SetActive(true);
                 playerNameText.text = PhotonNetwork.NickName;
             }
@@ -119,7 +118,7 @@ namespace TheGreatParty
                 animator.SetBool("IsGrounded", false);
             }
 
-            if (Input.GetKey(KeyCode.A) || Input.GetKey(KeyCode.Q) || Input.GetKey(KeyCode.D) || Input.GetKeyDown("left") || Input.GetKeyDown("right"))
+            if (Input.GetKey(KeyCode.A) || Input.GetKey(KeyCode.Q) || Input.GetKey(KeyCode.D) || Input.GetKey("left") || Input.GetKey("right"))
             {
                 animator.SetBool("IsRunning", true);
             }

@@ -78,11 +78,16 @@ namespace TheGreatParty
 
         public void ChangeWinnerName(string str)
         {
-            if (isFinished == false)
+            // Every client keeps the first winner it hears of; the master alone shows it to all and loads the Room.
+            if (isFinished == false && isGuessed == false)
             {
+                isGuessed = true;
                 winnerName = str + " Win !!";
-                GetComponent<PhotonView>().RPC("PrintWin", RpcTarget.AllBuffered);
-                StartCoroutine(Coroutine());
+                if (PhotonNetwork.IsMasterClient)
+                {
+                    GetComponent<PhotonView>().RPC("PrintWin", RpcTarget.AllBuffered);
+                    StartCoroutine(Coroutine());
+                }
             }
         }
 
@@ -92,13 +97,16 @@ namespace TheGreatParty
             finalTimer.text = ("Nobody Win...");
             finalTimer.gameObject.SetActive(true);
             isFinished = true;
-            StartCoroutine(Coroutine());
+            if (PhotonNetwork.IsMasterClient)
+            {
+                StartCoroutine(Coroutine());
+            }
         }
 
         void EndCountdown()
         {
             currentTime -= 1 * Time.deltaTime;
-            if (currentTime <= 0 && isFinished == false)
+            if (currentTime <= 0 && isFinished == false && PhotonNetwork.IsMasterClient)
             {
                 GetComponent<PhotonView>().RPC("PrintLose", RpcTarget.AllBuffered);
             }

@@ -40,6 +40,7 @@ namespace TheGreatParty
             if (!PhotonNetwork.IsMasterClient)
             {
                 Debug.LogError("PhotonNetwork : Trying to Load a level but we are not the master Client");
+                return;
             }
             Debug.LogFormat("PhotonNetwork : Loading Game : {0}", _gameScene);
             PhotonNetwork.LoadLevel(_gameScene);
@@ -101,6 +102,7 @@ namespace TheGreatParty
                             searchWinner = false;
                             GetComponent<PhotonView>().RPC("PrintWin", RpcTarget.AllBuffered);
                             StartCoroutine(Coroutine());
+                            break;
                         }
                     }
                 }

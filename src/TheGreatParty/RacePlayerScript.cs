@@ -25,10 +25,9 @@ namespace TheGreatParty
 
         void Awake()
         {
-            RaceManager.Instance.LocalPlayer = this.gameObject;
-
             if (photonView.IsMine)
             {
+                RaceManager.Instance.LocalPlayer = this.gameObject;
                 playerCamera.SetActive(true);
                 playerNameText.text = PhotonNetwork.NickName;
             }

@@ -39,6 +39,7 @@ namespace TheGreatParty
             if (!PhotonNetwork.IsMasterClient)
             {
                 Debug.LogError("PhotonNetwork : Trying to Load a level but we are not the master Client");
+                return;
             }
             Debug.LogFormat("PhotonNetwork : Loading Game : {0}", _gameScene);
             PhotonNetwork.LoadLevel(_gameScene);
@@ -56,6 +57,8 @@ namespace TheGreatParty
             int random = UnityEngine.Random.Range(0, spawnPoints.Length);
             Transform spawnPoint = spawnPoints[random];
             PhotonNetwork.Instantiate(playerPrefabs.name, spawnPoint.position, Quaternion.identity, 0);
+            // Back from a race, this player's finish flag is cleared so that the next race starts open
+            PhotonNetwork.LocalPlayer.SetCustomProperties(new Hashtable { { "Finish", false } });
         }
 
         // Active les boutons pour le masterclient s'il y a au moins deux joueurs, et les désactive sinon

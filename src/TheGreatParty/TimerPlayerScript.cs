@@ -45,6 +45,7 @@ namespace TheGreatParty
         /// Once set, the end music is not started again by this player object.
         /// </summary>
         bool isEndMusic = false;
+        static int endMusicTime;
 
         public AudioClip music;//Son de la musique
         AudioSource audioSource;//Source audio de la musique
@@ -58,13 +59,13 @@ namespace TheGreatParty
 
         private void Awake()
         {
-            // Runs on every copy, local or remote, so LocalPlayer holds whichever player object
-            // woke last. WinningTextManager must already have woken for Instance to be set.
-            WinningTextManager.Instance.LocalPlayer = this.gameObject;
-
             // Only the owner's camera is enabled, so each client views through its own character.
             if (photonView.IsMine)
             {
+                // WinningTextManager must already have woken for Instance to be set.
+                WinningTextManager.Instance.LocalPlayer = this.gameObject;
+                //Random Time to sleep the countdown music, drawn once a round for every player on this client
+                endMusicTime = (int)Random.Range(8, 16);
                 playerCamera.SetActive(true);
                 playerNameText.text = PhotonNetwork.NickName;
             }
@@ -129,11 +130,8 @@ namespace TheGreatParty
             //Format time with 1 decimal at the end
             countdownText.text = WinningTextManager.Instance.GetCurrentTime().ToString("0.0");
 
-            //Random Time to sleep the countdown music
-            int time = (int)Random.Range(8, 16);
-
             //If current time is lower or equal to random time, start the countdown music
-            if (WinningTextManager.Instance.GetCurrentTime() <= time && !isEndMusic)
+            if (WinningTextManager.Instance.GetCurrentTime() <= endMusicTime && !isEndMusic)
             {
                 //We cant see the countdown isn't in real time but okay we have the music :')
                 countdownText.gameObject.SetActive(false);
@@ -232,10 +230,8 @@ namespace TheGreatParty
             }
 
             //If Q or A or D or |<--| or |-->| Input then is running = true
-            if (Input.GetKey(KeyCode.A) || Input.GetKey(KeyCode.Q) || Input.GetKey(KeyCode.D) || Input.GetKeyDown("left") || Input.GetKeyDown("right"))
+            if (Input.GetKey(KeyCode.A) || Input.GetKey(KeyCode.Q) || Input.GetKey(KeyCode.D) || Input.GetKey("left") || Input.GetKey("right"))
             {
-                // Arrow keys use GetKeyDown, which is true only on the press frame. A, Q and D
-                // keep running set while held.
                 animator.SetBool("IsRunning", true);
             }
             else
