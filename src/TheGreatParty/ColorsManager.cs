@@ -54,10 +54,10 @@ namespace TheGreatParty
             currentTime = startingTime;
             if (PhotonNetwork.IsMasterClient)
             {
-                randomGreenScreen = UnityEngine.Random.Range((int)10, (int)45);
-                randomBait1 = UnityEngine.Random.Range((int)10, (int)55);
-                randomBait2 = UnityEngine.Random.Range((int)10, (int)55);
-                randomBait3 = UnityEngine.Random.Range((int)10, (int)55);
+                randomGreenScreen = UnityEngine.Random.Range(10, 45);
+                randomBait1 = UnityEngine.Random.Range(10, 55);
+                randomBait2 = UnityEngine.Random.Range(10, 55);
+                randomBait3 = UnityEngine.Random.Range(10, 55);
             }
         }
 

@@ -65,7 +65,7 @@ namespace TheGreatParty
                 // WinningTextManager must already have woken for Instance to be set.
                 WinningTextManager.Instance.LocalPlayer = this.gameObject;
                 //Random Time to sleep the countdown music, drawn once a round for every player on this client
-                endMusicTime = (int)Random.Range(8, 16);
+                endMusicTime = Random.Range(8, 16);
                 playerCamera.SetActive(true);
                 playerNameText.text = PhotonNetwork.NickName;
             }
@@ -178,9 +178,6 @@ namespace TheGreatParty
         //Method to Check timer players and display countdown or update timer
         void TimerScript()
         {
-            //Random Time to sleep the countdown music
-            int time = (int)Random.Range(1, 3);
-
             //As long as nobody guessed and the timer is running, display the countdown
             if (!isGuessed && !isFinished)
             {
