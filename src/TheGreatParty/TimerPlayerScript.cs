@@ -88,18 +88,18 @@ namespace TheGreatParty
 
 
             //Jump audio source
-            GameObject temp = GameObject.FindWithTag("jumpAudioSource");
-            // Each tagged object must exist in the scene, otherwise temp is null and Start throws
+            GameObject jumpAudioObject = GameObject.FindWithTag("jumpAudioSource");
+            // Each tagged object must exist in the scene, otherwise FindWithTag returns null and Start throws
             // here.
-            jumpAudioSource = temp.GetComponent<AudioSource>();
+            jumpAudioSource = jumpAudioObject.GetComponent<AudioSource>();
 
             //End audio source
-            GameObject temp2 = GameObject.FindWithTag("endAudioSource");
-            endAudioSource = temp2.GetComponent<AudioSource>();
+            GameObject endAudioObject = GameObject.FindWithTag("endAudioSource");
+            endAudioSource = endAudioObject.GetComponent<AudioSource>();
 
             //on recupere manuellement le gameObject audioSource
-            GameObject temp3 = GameObject.FindWithTag("audioSource");
-            audioSource = temp3.GetComponent<AudioSource>();
+            GameObject audioObject = GameObject.FindWithTag("audioSource");
+            audioSource = audioObject.GetComponent<AudioSource>();
 
             if (!animator)
             {
