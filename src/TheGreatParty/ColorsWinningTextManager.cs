@@ -59,7 +59,7 @@ namespace TheGreatParty
             return currentTime;
         }
 
-        IEnumerator Coroutine()
+        IEnumerator ReturnToRoom()
         {
             //attendre 5 secondes
             yield return new WaitForSeconds(5);
@@ -86,7 +86,7 @@ namespace TheGreatParty
                 if (PhotonNetwork.IsMasterClient)
                 {
                     GetComponent<PhotonView>().RPC("PrintWin", RpcTarget.AllBuffered);
-                    StartCoroutine(Coroutine());
+                    StartCoroutine(ReturnToRoom());
                 }
             }
         }
@@ -99,7 +99,7 @@ namespace TheGreatParty
             isFinished = true;
             if (PhotonNetwork.IsMasterClient)
             {
-                StartCoroutine(Coroutine());
+                StartCoroutine(ReturnToRoom());
             }
         }
 

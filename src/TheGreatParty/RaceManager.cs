@@ -72,7 +72,7 @@ namespace TheGreatParty
 
         }
 
-        IEnumerator Coroutine()
+        IEnumerator ReturnToRoom()
         {
             //attendre 5 secondes
             yield return new WaitForSeconds(5);
@@ -101,7 +101,7 @@ namespace TheGreatParty
                             winnerName = p.NickName + " WIN THE GAME !! GG";
                             searchWinner = false;
                             GetComponent<PhotonView>().RPC("PrintWin", RpcTarget.AllBuffered);
-                            StartCoroutine(Coroutine());
+                            StartCoroutine(ReturnToRoom());
                             break;
                         }
                     }

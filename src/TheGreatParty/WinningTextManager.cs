@@ -72,7 +72,7 @@ namespace TheGreatParty
         }
 
         //Wait for 5 sec the end of the game and reload a room to return to lobby
-        IEnumerator Coroutine()
+        IEnumerator ReturnToRoom()
         {
             yield return new WaitForSeconds(5);
             PhotonNetwork.LoadLevel("Room");
@@ -94,7 +94,7 @@ namespace TheGreatParty
                 if (!stopGame)
                 {
                     //Wait 5 seconds
-                    StartCoroutine(Coroutine());
+                    StartCoroutine(ReturnToRoom());
 
                     //We just avoid to update this one. Else every player will update this one.
                     stopGame = true;
