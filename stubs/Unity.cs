@@ -268,15 +268,14 @@ namespace UnityEngine
 
     public static class Input
     {
-        static HashSet<string> Held => Engine.Current.held;
         public static bool GetKey(KeyCode key) => GetKey(key.ToString().ToLower());
-        public static bool GetKey(string name) => Held.Contains(name);
+        public static bool GetKey(string name) => Engine.Current.held.Contains(name);
         public static bool GetKeyDown(KeyCode key) => GetKeyDown(key.ToString().ToLower());
         public static bool GetKeyDown(string name) => Engine.Current.down.Contains(name);
         public static bool GetButtonDown(string button) => GetKeyDown("space");
 
         public static float GetAxis(string axis) =>
-            (Held.Contains("d") || Held.Contains("right") ? 1 : 0) - (Held.Contains("a") || Held.Contains("q") || Held.Contains("left") ? 1 : 0);
+            (GetKey("d") || GetKey("right") ? 1 : 0) - (GetKey("a") || GetKey("q") || GetKey("left") ? 1 : 0);
     }
 
     public static class Random
